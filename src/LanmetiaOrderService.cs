@@ -5,16 +5,16 @@ using System.Linq;
 using System.Text;
 using MarsFramework.Entities;
 using MarsFramework.Helpers;
-using Maritz.MMS.Entities.Order;
-using Maritz.MMS.Entities.Customer;
-using Maritz.MMS.Entities.Core;
-using Maritz.MMS.Entities.File;
+using Obvifen.MMS.Entities.Order;
+using Obvifen.MMS.Entities.Customer;
+using Obvifen.MMS.Entities.Core;
+using Obvifen.MMS.Entities.File;
 using MarsFramework.Cryptography;
-using Maritz.MMS.Entities.Performance.Interfaces;
-using Maritz.MMS.Entities.Performance;
+using Obvifen.MMS.Entities.Performance.Interfaces;
+using Obvifen.MMS.Entities.Performance;
 using MarsFramework;
 using System.Configuration;
-using Maritz.MMS.Entities;
+using Obvifen.MMS.Entities;
 using Lanmetia.ProviderObjects;
 using System.Web.Script.Serialization;
 using System.Net.Http;
@@ -74,7 +74,7 @@ namespace Lanmetia
                 // marsEvent is whatever the most recent private overload stored, so this entry
                 // goes under the event of the current call if the failure came after that
                 // assignment.
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
             return response;
@@ -104,7 +104,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -134,7 +134,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -164,7 +164,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -195,7 +195,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -225,7 +225,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -255,7 +255,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -287,7 +287,7 @@ namespace Lanmetia
                 errorParams.Add("ErrorCode", GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 errorParams.Add("ErrorDescription", "ProcessingError");
                 response.status = PopulateStatus(ErrorFields.PROCESS_FAILURE, errorParams, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return response;
             }
 
@@ -309,7 +309,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new OrderStatusSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("OrderStatusResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("OrderStatusResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -326,7 +326,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new OrderStatusExtendedSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("GetOrderStatusExtendedResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("GetOrderStatusExtendedResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -343,7 +343,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new SubmitOrdersSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("SubmitOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("SubmitOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -360,7 +360,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new UpdateOrdersSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("UpdateOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("UpdateOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -377,7 +377,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new UpdatePendingFraudOrderSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("UpdatePendingFraudOrderResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("UpdatePendingFraudOrderResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -394,7 +394,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new CancelOrdersSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("CancelOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("CancelOrdersResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -411,7 +411,7 @@ namespace Lanmetia
                 marsEvent = iEvent;
                 response = new OrderLinePricingSearchResult();
                 response.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("GetOrderLinePricingResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("GetOrderLinePricingResponse", marsEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
             }
             catch
             {
@@ -626,7 +626,7 @@ namespace Lanmetia
                 // Creates and records a child event for this outbound call before the request is
                 // logged, so the log entry below can reference it.
                 InitializeProviderEvent(marsEvent, "StarterKits");
-                EventServiceHelper.MakeLogEntry("Sending StarterKits Request to Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, lanmetiaRequest, Severity.Verbose);
+                EventServiceHelper.MakeLogEntry("Sending StarterKits Request to Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, lanmetiaRequest, Severity.VERBOSE);
                 // Restarts the clock just before the HTTP call so the provider event measures the
                 // partner round trip only.
                 providerEvent.StartDateTime = DateTime.Now;
@@ -677,8 +677,8 @@ namespace Lanmetia
                 }
                 // The provider event is closed as Complete for any HTTP reply, including error
                 // status codes.
-                UpdateProviderEvent(Mode.Complete);
-                EventServiceHelper.MakeLogEntry("Received StarterKits Response from Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Verbose);
+                UpdateProviderEvent(Mode.COMPLETED);
+                EventServiceHelper.MakeLogEntry("Received StarterKits Response from Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
                 // SUCCESS here means the partner was reached and answered; whether the order was
                 // accepted is carried in response.success.
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new System.Collections.Generic.Dictionary<string, string>(), true);
@@ -687,15 +687,15 @@ namespace Lanmetia
             {
                 // The event is closed as Exception and response stays null; the caller then uses
                 // only serviceCallStatus.
-                UpdateProviderEvent(Mode.Exception);
+                UpdateProviderEvent(Mode.ERROR);
                 serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new System.Collections.Generic.Dictionary<string, string>(), true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
             catch (Exception exception)
             {
-                UpdateProviderEvent(Mode.Exception);
+                UpdateProviderEvent(Mode.ERROR);
                 serviceCallStatus = PopulateStatus(ErrorFields.SUBSYTEM_EXCEPTION, new System.Collections.Generic.Dictionary<string, string>(), true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.Error);
+                EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
 
             return response;
@@ -863,7 +863,7 @@ namespace Lanmetia
                 response.ServiceID = EventServiceHelper.GetServiceIdFromServiceCode(serviceCode);
                 response.ClientName = clientName;
                 response.StartDateTime = DateTime.Now;
-                response.Mode = Mode.Simple;
+                response.Mode = Mode.ACTIVE;
             }
             catch
             {
