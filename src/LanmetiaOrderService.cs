@@ -675,7 +675,7 @@ namespace Lanmetia
                         response.errorCode = (int)output.StatusCode;
                     }
                 }
-                // The provider event is closed as Complete for any HTTP reply, including error
+                // The provider event is closed as COMPLETED for any HTTP reply, including error
                 // status codes.
                 UpdateProviderEvent(Mode.COMPLETED);
                 EventServiceHelper.MakeLogEntry("Received StarterKits Response from Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
@@ -683,9 +683,9 @@ namespace Lanmetia
                 // accepted is carried in response.success.
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new System.Collections.Generic.Dictionary<string, string>(), true);
             }
-            catch (TimeoutException exception)
+            catch (Exception exception) when (exception is TimeoutException || exception.InnerException is System.Threading.Tasks.TaskCanceledException)
             {
-                // The event is closed as Exception and response stays null; the caller then uses
+                // The event is closed as ERROR and response stays null; the caller then uses
                 // only serviceCallStatus.
                 UpdateProviderEvent(Mode.ERROR);
                 serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new System.Collections.Generic.Dictionary<string, string>(), true);

@@ -1006,10 +1006,12 @@ namespace Lanmetia
 
 
             }
-            catch (TimeoutException ex)
+            catch (Exception ex) when (ex is TimeoutException || ex.InnerException is System.Threading.Tasks.TaskCanceledException)
             {
-                // This TimeoutException handler records the provider event as ERROR before the
-                // status is built, so the event's end time is set even when the call fails.
+                // This timeout handler (a TimeoutException, or HttpClient's timeout: an
+                // AggregateException around a TaskCanceledException) records the provider event as
+                // ERROR before the status is built, so the event's end time is set even when the
+                // call fails.
                 this.UpdateProviderEvent(Mode.ERROR);
 
                 //Populating the status when there is some time out exception.
@@ -1107,7 +1109,7 @@ namespace Lanmetia
 
 
             }
-            catch (TimeoutException ex)
+            catch (Exception ex) when (ex is TimeoutException || ex.InnerException is System.Threading.Tasks.TaskCanceledException)
             {
                 this.UpdateProviderEvent(Mode.ERROR);
 
