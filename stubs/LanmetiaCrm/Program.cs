@@ -146,9 +146,10 @@ namespace LanmetiaCrm
                     // Items that share a kit type draw on the same allowance.
                     requested.TryGetValue(item.kitType, out earlier);
                     requested[item.kitType] = earlier + item.quantity;
-                    if (earlier + item.quantity > Available(participant, item.kitType))
+                    int available = Available(participant, item.kitType);
+                    if (earlier + item.quantity > available)
                     {
-                        errors.Add(new ErrorRecord { field = "quantity", code = "OVER_LIMIT", message = "Only " + Available(participant, item.kitType) + " " + item.kitType + " kits are still available.", step = "starterKits" });
+                        errors.Add(new ErrorRecord { field = "quantity", code = "OVER_LIMIT", message = "Only " + available + " " + item.kitType + " kits are still available.", step = "starterKits" });
                     }
                 }
                 if (errors.Count > 0)
