@@ -851,12 +851,12 @@ namespace Lanmetia
                             response.participantIdentity = participantIdentity;
 
                             // All Webservices succeeded
+                            response.participantIdentity.accountParms = new Collection<AccountParm>();
+                            response.eligibilityParms = new Collection<EligibilityParm>();
+
                             // Parse Web1 Response to Response Object
                             if (starterKitLimitsResponse.limits != null && starterKitLimitsResponse.limits.Count() > 0)
                             {
-                                response.participantIdentity.accountParms = new Collection<AccountParm>();
-                                response.eligibilityParms = new Collection<EligibilityParm>();
-
                                 foreach (Limit limit in starterKitLimitsResponse.limits)
                                 {
                                     // One pair of entries is added per kit type. For example,
@@ -869,17 +869,17 @@ namespace Lanmetia
                                     // "DOG::quantityAvailableToOrder" = "3".
                                     response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = limit.kitType + "::quantityAvailableToOrder", parmValue = limit.quantityAvailableToOrder.ToString() });
                                 }
-
-                                // Parse Web2 Response to Response Object
-                                response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "DOG", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseDOG.OrderedPreviousYear.ToString() });
-                                // The "TYPE::name" form keeps the three previous-year values
-                                // distinct inside the single PASSTHROUGH group.
-                                response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "DOG::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseDOG.OrderedPreviousYear.ToString() });
-                                response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "CAT", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseCAT.OrderedPreviousYear.ToString() });
-                                response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "CAT::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseCAT.OrderedPreviousYear.ToString() });
-                                response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "BOTH", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseBOTH.OrderedPreviousYear.ToString() });
-                                response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "BOTH::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseBOTH.OrderedPreviousYear.ToString() });
                             }
+
+                            // Parse Web2 Response to Response Object
+                            response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "DOG", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseDOG.OrderedPreviousYear.ToString() });
+                            // The "TYPE::name" form keeps the three previous-year values
+                            // distinct inside the single PASSTHROUGH group.
+                            response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "DOG::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseDOG.OrderedPreviousYear.ToString() });
+                            response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "CAT", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseCAT.OrderedPreviousYear.ToString() });
+                            response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "CAT::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseCAT.OrderedPreviousYear.ToString() });
+                            response.eligibilityParms.Add(new EligibilityParm { parmGroupName = "BOTH", parmName = "orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseBOTH.OrderedPreviousYear.ToString() });
+                            response.participantIdentity.accountParms.Add(new AccountParm { parmGroupName = "PASSTHROUGH", parmName = "BOTH::orderedPreviousYear", parmValue = starterKitOrderedPreviousYearResponseBOTH.OrderedPreviousYear.ToString() });
                             // SUCCESS is set only on this path, after every call reported success
                             // and every response carried success == true.
                             response.status = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
