@@ -456,7 +456,7 @@ namespace Lanmetia
                 // No Lanmetia request is made; the NOT_IMPLEMENTED status is returned directly and
                 // logged as the response.
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ConfigureParticipantResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ConfigureParticipantResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -482,7 +482,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new ParticipantConfigurationSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ParticipantConfigurationResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ParticipantConfigurationResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -506,7 +506,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new ParticipantDemographicsSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ParticipantDemographicsResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ParticipantDemographicsResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -530,7 +530,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new ParticipantTokenSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ParticipantTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ParticipantTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -554,7 +554,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new ParticipantConfigurationVerboseSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ParticipantConfigurationVerboseResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ParticipantConfigurationVerboseResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -578,7 +578,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new ParticipantItemsSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("ParticipantItemsResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("ParticipantItemsResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -602,7 +602,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new EncryptToMiniTokenSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("EncryptToMiniTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("EncryptToMiniTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -626,7 +626,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new DecryptFromMiniTokenSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("DecryptFromMiniTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("DecryptFromMiniTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -650,7 +650,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new DecryptMiniTokenToPaxTokenSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("DecryptMiniTokenToPaxTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("DecryptMiniTokenToPaxTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -674,7 +674,7 @@ namespace Lanmetia
                 this.marsEvent = iEvent;
                 searchResult = new EncryptToRedirectTokenSearchResult();
                 searchResult.status = PopulateStatus(ErrorFields.NOT_IMPLEMENTED, null, true);
-                EventServiceHelper.MakeLogEntry("EncryptToRedirectTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, (object)searchResult);
+                EventServiceHelper.MakeLogEntry("EncryptToRedirectTokenResponse", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, searchResult);
                 return searchResult;
             }
             catch
@@ -972,7 +972,7 @@ namespace Lanmetia
                 if (response.IsSuccessStatusCode)
                 {
                     //Parse JSON Response
-                    participantEligibilityResponse = this.serializer.Deserialize<ParticipantEligibilityResponse>(jsonFormattedResponse.ToString());
+                    participantEligibilityResponse = this.serializer.Deserialize<ParticipantEligibilityResponse>(jsonFormattedResponse);
                 }
                 else
                 {
@@ -980,7 +980,7 @@ namespace Lanmetia
                     if (jsonFormattedResponse != null)
                     {
                         List<ErrorRecord> errorResponse = new List<ErrorRecord>();
-                        errorResponse = this.serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse.ToString());
+                        errorResponse = this.serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse);
 
                         participantEligibilityResponse = new ParticipantEligibilityResponse();
                         participantEligibilityResponse.participantEligibilityErrorRecords = errorResponse;
@@ -1092,7 +1092,7 @@ namespace Lanmetia
                         // If the Response is NULL, then return back response with success flag = false and server return status code                
                         if (jsonFormattedResponse != null)
                         {
-                            List<ErrorRecord> errorResponse = serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse.ToString());
+                            List<ErrorRecord> errorResponse = serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse);
                             participantEligibilityResponse = new ParticipantEligibilityResponse() { participantEligibilityErrorRecords = errorResponse, success = false, errorCode = (int)response.StatusCode };
                         }
                         else
@@ -1252,7 +1252,7 @@ namespace Lanmetia
                             foreach (KeyValuePair<string, string> tempKeyValuePair in parameters)
                             {
                                 //perform the replace operation
-                                detailedMessage = detailedMessage.Replace(string.Format("{0}", tempKeyValuePair.Key), tempKeyValuePair.Value);
+                                detailedMessage = detailedMessage.Replace(tempKeyValuePair.Key, tempKeyValuePair.Value);
                                 // Braces are stripped after every key, so any other placeholder
                                 // also loses its braces. For example, "{ExternalServiceCallName}
                                 // failed" with the key mapped to "Lanmetia" becomes "Lanmetia
