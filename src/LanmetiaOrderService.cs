@@ -534,7 +534,7 @@ namespace Lanmetia
                         List<Item> items = new List<Item>();
                         foreach (OrderEntryOrderLineStatus orderLine in searchOptions.orderStatusInfo.orderStatusDetail.shipToGroupStatuses[0].orderLineStatuses)
                         {
-                            var item = new Lanmetia.ProviderObjects.Item
+                            var item = new Item
                             {
                                 quantity = orderLine.orderLineTotalQuantity ?? 0
                             };
@@ -587,7 +587,7 @@ namespace Lanmetia
                         }
                         else
                         {
-                            response.status = PopulateStatus(ErrorFields.SUCCESS, new System.Collections.Generic.Dictionary<string, string>(), true);
+                            response.status = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
                         }
                     }
                 }
@@ -647,7 +647,7 @@ namespace Lanmetia
 
                 // The body is read before the status check so that error replies can also be
                 // turned into error records.
-                dynamic responseObject = output.Content.ReadAsAsync<System.Object>().Result;
+                dynamic responseObject = output.Content.ReadAsAsync<object>().Result;
                 if (output.IsSuccessStatusCode)
                 {
                     // Re-serializing the dynamic body and deserializing it again maps the partner
@@ -681,20 +681,20 @@ namespace Lanmetia
                 EventServiceHelper.MakeLogEntry("Received StarterKits Response from Lanmetia", providerEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.VERBOSE);
                 // SUCCESS here means the partner was reached and answered; whether the order was
                 // accepted is carried in response.success.
-                serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new System.Collections.Generic.Dictionary<string, string>(), true);
+                serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
             }
             catch (Exception exception) when (exception is TimeoutException || exception.InnerException is System.Threading.Tasks.TaskCanceledException)
             {
                 // The event is closed as ERROR and response stays null; the caller then uses
                 // only serviceCallStatus.
                 UpdateProviderEvent(Mode.ERROR);
-                serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new System.Collections.Generic.Dictionary<string, string>(), true);
+                serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new Dictionary<string, string>(), true);
                 EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
             catch (Exception exception)
             {
                 UpdateProviderEvent(Mode.ERROR);
-                serviceCallStatus = PopulateStatus(ErrorFields.SUBSYTEM_EXCEPTION, new System.Collections.Generic.Dictionary<string, string>(), true);
+                serviceCallStatus = PopulateStatus(ErrorFields.SUBSYTEM_EXCEPTION, new Dictionary<string, string>(), true);
                 EventServiceHelper.MakeLogEntry("ProcessingError", providerEvent, exception, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
 

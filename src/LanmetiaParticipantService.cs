@@ -78,7 +78,7 @@ namespace Lanmetia
                 // marsEvent is assigned inside the inner method. If that method failed before the
                 // assignment, the entry is logged against the previous call's event, or against
                 // null on a first call.
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -114,7 +114,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -150,7 +150,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -186,7 +186,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -222,7 +222,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -257,7 +257,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -291,7 +291,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -325,7 +325,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -360,7 +360,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -395,7 +395,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");                
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters,true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -431,7 +431,7 @@ namespace Lanmetia
                 parameters.Add("ErrorCode", this.GetStatusCodeFromErrorMessage(ErrorFields.PROCESS_FAILURE).ToString());
                 parameters.Add("ErrorDescription", "ProcessingError");
                 result.status = this.PopulateStatus(ErrorFields.PROCESS_FAILURE, parameters, true);
-                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", marsEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
                 return result;
             }
             return result;
@@ -759,7 +759,7 @@ namespace Lanmetia
                 if (participantIdentity == null || string.IsNullOrWhiteSpace(participantIdentity.accountIdentifier))
                 {
                     validationStatus = PopulateStatus(ErrorFields.PARTICIPANT_ERROR, new Dictionary<string, string>(), true);
-                    EventServiceHelper.MakeLogEntry("Participant Eligibility - Missing AccountIdentifier(s)", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, "Missing AccountIdentifier(s)", Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                    EventServiceHelper.MakeLogEntry("Participant Eligibility - Missing AccountIdentifier(s)", this.marsEvent, AppDomain.CurrentDomain.FriendlyName, "Missing AccountIdentifier(s)", Severity.ERROR);
                 }
                 else
                 {
@@ -1017,7 +1017,7 @@ namespace Lanmetia
                 //Populating the status when there is some time out exception.
                 serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new Dictionary<string, string>(), true);
 
-                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
 
             }
             catch (Exception ex)
@@ -1027,7 +1027,7 @@ namespace Lanmetia
                 //Populating the status when there is some exception.
                 serviceCallStatus = PopulateStatus(ErrorFields.SUBSYTEM_EXCEPTION, new Dictionary<string, string>(), true);
 
-                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
             return participantEligibilityResponse;
         }
@@ -1116,7 +1116,7 @@ namespace Lanmetia
                 //Populating the status when there is some time out exception.
                 serviceCallStatus = PopulateStatus(ErrorFields.TIMEOUT, new Dictionary<string, string>(), true);
 
-                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
 
             }
             catch (Exception ex)
@@ -1126,7 +1126,7 @@ namespace Lanmetia
                 //Populating the status when there is some exception.
                 serviceCallStatus = PopulateStatus(ErrorFields.SUBSYTEM_EXCEPTION, new Dictionary<string, string>(), true);
 
-                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Obvifen.MMS.Entities.Performance.Severity.ERROR);
+                EventServiceHelper.MakeLogEntry("ProcessingError", this.providerEvent, ex, AppDomain.CurrentDomain.FriendlyName, Severity.ERROR);
             }
             return participantEligibilityResponse;
         }
