@@ -542,13 +542,13 @@ namespace Lanmetia
                             {
                                 // Catalog item numbers are upper-cased into kitType; a null number
                                 // leaves kitType null.
-                                item.kitType = orderLine.catalogItemNumber.ToUpper(); ;
+                                item.kitType = orderLine.catalogItemNumber.ToUpper();
                             }
                             items.Add(item);
                         }
                         // When there are no lines, items is never assigned and stays at its
                         // default.
-                        request.items = items.ToArray(); ;
+                        request.items = items.ToArray();
                     }
                 }
             }
@@ -638,12 +638,10 @@ namespace Lanmetia
                 client.BaseAddress = new Uri(baseUrl);
                 // The header value is decrypted from configuration on every call.
                 client.DefaultRequestHeaders.Add("Auth-Token", GetAuthToken());
-                var httpRequestMessage = new HttpRequestMessage();
                 var content = new StringContent(serializer.Serialize(lanmetiaRequest), Encoding.UTF8, "application/json");
 
-                httpRequestMessage.Content = content;
                 // Blocks on the result so the operation stays synchronous for its callers.
-                var output = client.PostAsync(ConfigurationManager.AppSettings["StarterKitsUri"], httpRequestMessage.Content).Result;
+                var output = client.PostAsync(ConfigurationManager.AppSettings["StarterKitsUri"], content).Result;
 
                 // The body is read before the status check so that error replies can also be
                 // turned into error records.
@@ -660,9 +658,8 @@ namespace Lanmetia
                     // status code is kept.
                     if (responseObject != null)
                     {
-                        List<ErrorRecord> errorData = new List<ErrorRecord>();
                         // The error body is expected to be a JSON array of error records.
-                        errorData = serializer.Deserialize<List<ErrorRecord>>(responseObject.ToString());
+                        List<ErrorRecord> errorData = serializer.Deserialize<List<ErrorRecord>>(responseObject.ToString());
                         response = new NotifyOrderFulfillmentResponse();
                         response.notifyOrderFulfillmentErrorRecords = errorData;
                         response.success = false;

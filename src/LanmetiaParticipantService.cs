@@ -979,8 +979,7 @@ namespace Lanmetia
                     // If the Response is NULL, then return back response with success flag = false and server return status code                
                     if (jsonFormattedResponse != null)
                     {
-                        List<ErrorRecord> errorResponse = new List<ErrorRecord>();
-                        errorResponse = this.serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse);
+                        List<ErrorRecord> errorResponse = this.serializer.Deserialize<List<ErrorRecord>>(jsonFormattedResponse);
 
                         participantEligibilityResponse = new ParticipantEligibilityResponse();
                         participantEligibilityResponse.participantEligibilityErrorRecords = errorResponse;
@@ -1277,11 +1276,10 @@ namespace Lanmetia
 
         private string GetAuthToken()
         {
-            string authTkn = ConfigurationManager.AppSettings["AuthToken"];
             // The AuthToken setting must be Base64. A missing or malformed value throws here,
             // before any request is sent, and the call is reported as SUBSYTEM_EXCEPTION. The
             // token is decrypted again on every request.
-            return AESEncryptionDecryption.DecryptStringFromBytes_Aes(Convert.FromBase64String(authTkn));
+            return AESEncryptionDecryption.DecryptStringFromBytes_Aes(Convert.FromBase64String(ConfigurationManager.AppSettings["AuthToken"]));
         }
         private IEvent InitializeEvent(string serviceCode, string clientName, IEvent parentEvent)
         {
