@@ -950,13 +950,13 @@ namespace Lanmetia
                 // providerEvent is replaced by InitializeProviderEvent just above. That call must
                 // come first, or the start time would land on the previous call's event.
                 providerEvent.StartDateTime = DateTime.Now;
-                int Timeout;
+                int timeout;
 
                 //Build the Web Request
                 HttpResponseMessage response = new HttpClient()
                 {
 
-                    Timeout = (int.TryParse(ConfigurationManager.AppSettings["TimeOut"], out Timeout)) ? TimeSpan.FromMilliseconds(Timeout) : TimeSpan.FromMilliseconds(60000),
+                    Timeout = (int.TryParse(ConfigurationManager.AppSettings["TimeOut"], out timeout)) ? TimeSpan.FromMilliseconds(timeout) : TimeSpan.FromMilliseconds(60000),
 
                     //set the base address
                     BaseAddress = new Uri(url),
@@ -1065,9 +1065,9 @@ namespace Lanmetia
                 // block, so a disposal failure would be logged as an error.
                 using (var client = new HttpClient())
                 {
-                    int Timeout;
+                    int timeout;
 
-                    client.Timeout = (int.TryParse(ConfigurationManager.AppSettings["TimeOut"], out Timeout)) ? TimeSpan.FromMilliseconds(Timeout) : TimeSpan.FromMilliseconds(60000);
+                    client.Timeout = (int.TryParse(ConfigurationManager.AppSettings["TimeOut"], out timeout)) ? TimeSpan.FromMilliseconds(timeout) : TimeSpan.FromMilliseconds(60000);
 
                     //set the base address
                     client.BaseAddress = new Uri(url);
@@ -1308,10 +1308,10 @@ namespace Lanmetia
         {
             try
             {
-                string serviceCode = "Lanmetia";
+                string providerName = "Lanmetia";
 
                 //initialize the subevent that tracks the processing called in client project.
-                this.providerEvent = this.InitializeEvent(serviceCode + "." + operationName, this.marsEvent.ClientName, parentEvent);
+                this.providerEvent = this.InitializeEvent(providerName + "." + operationName, this.marsEvent.ClientName, parentEvent);
 
                 //Set the parent chain.
                 EventServiceHelper.CreateEvent(this.providerEvent as MMSEvent);
